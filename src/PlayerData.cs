@@ -1,0 +1,7 @@
+using Mirror;
+using UnityEngine;
+
+public class PlayerData : NetworkBehaviour
+{
+    [SyncVar] public bool isGameMaster;
+}
