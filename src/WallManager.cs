@@ -89,5 +89,6 @@ public class WallManager : NetworkBehaviour
 
         // Spawn the wall on all clients.
         NetworkServer.Spawn(wall, conn);
+        wall.GetComponent<TokenController>().SetOwner(netIdentity);
     }
 }
