@@ -78,8 +78,8 @@ public class JobTests
 
         Run("host", "type Width 3", "type Height 2", "type CellSize 1.5", "click Generate");
         var cells = Named("Cell(Clone)");
-        Assert.Equal(6, cells.Length);
-        Assert.Contains(cells, c => c.transform.position == new Vector3(3, 1.5f, 0));
+        var expected = from y in new[] { 0, 1 } from x in new[] { 0, 1, 2 } select new Vector3(x * 1.5f, y * 1.5f, 0);
+        Assert.Equal(expected, cells.Select(c => c.transform.position));
         Assert.All(cells, c => Assert.Equal(new Vector3(1.5f, 1.5f, 1), c.transform.localScale));
 
         Run("type Width 2", "click Generate");
