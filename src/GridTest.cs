@@ -74,11 +74,6 @@ public class GridTest : NetworkBehaviour
                 Vector3 newScale = new Vector3(scale.x * cellSize, scale.y * cellSize, 1f); // Set new scale based on cellSize
                 cell.transform.localScale = newScale;
 
-                if (isServer)
-                {
-                    NetworkServer.Spawn(cell);
-                }
-
                 gridCells.Add(cell);
             }
         }

@@ -22,6 +22,8 @@ public class SpawnTokenUi : MonoBehaviour
     /// At most one token per connection. The entry is removed on disconnect.
     /// </summary>
     private Dictionary<NetworkConnectionToClient, GameObject> playerObjects = new();
+    // One row of the player list per connection, removed on disconnect.
+    private Dictionary<NetworkConnectionToClient, GameObject> playerRows = new();
     public void OnPlayerAdded(NetworkConnectionToClient conn)
     {
 
@@ -35,11 +37,16 @@ public class SpawnTokenUi : MonoBehaviour
             Destroy(playerObjects[conn]);
             playerObjects.Remove(conn);
         }
+        if (playerRows.Remove(conn, out GameObject row))
+        {
+            Destroy(row);
+        }
     }
 
     public void AddPlayerToUI(NetworkIdentity playerId)
     {
         GameObject newPlayerInfo = Instantiate(playerInfoPrefab, playerListContainer);
+        playerRows[playerId.connectionToClient] = newPlayerInfo;
         // The cast and connectionId need the server, where connectionToClient is set.
         newPlayerInfo.GetComponentInChildren<Text>().text = ((NetworkConnectionToClient)playerId.connectionToClient).connectionId.ToString();
         newPlayerInfo.GetComponentInChildren<Button>().onClick.AddListener(() =>

@@ -51,6 +51,7 @@ public class JobTests
         Assert.Single(Named("PlayerToken(Clone)"));
         Run("leave 1", "click 1");
         Assert.DoesNotContain(Engine.Objects, o => o.CompareTag("Player"));
+        Assert.Equal(new[] { "0" }, Named("Text").Select(o => o.GetComponent<Text>().text));
     }
 
     [Fact]
