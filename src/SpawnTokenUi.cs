@@ -47,8 +47,8 @@ public class SpawnTokenUi : MonoBehaviour
     {
         GameObject newPlayerInfo = Instantiate(playerInfoPrefab, playerListContainer);
         playerRows[playerId.connectionToClient] = newPlayerInfo;
-        // The cast and connectionId need the server, where connectionToClient is set.
-        newPlayerInfo.GetComponentInChildren<Text>().text = ((NetworkConnectionToClient)playerId.connectionToClient).connectionId.ToString();
+        // connectionId needs the server, where connectionToClient is set.
+        newPlayerInfo.GetComponentInChildren<Text>().text = playerId.connectionToClient.connectionId.ToString();
         newPlayerInfo.GetComponentInChildren<Button>().onClick.AddListener(() =>
         {
             CreatePlayerPrefab(playerId);
@@ -73,10 +73,10 @@ public class SpawnTokenUi : MonoBehaviour
             }
             // z -0.1 puts tokens slightly nearer the camera than maps spawned at z 0.
             GameObject newPlayer = Instantiate(prefab, new Vector3(Random.Range(0, 5), Random.Range(0, 5), -0.1f), Quaternion.identity);
-            TokenController playerController = newPlayer.GetComponent<TokenController>();
+            TokenController tokenController = newPlayer.GetComponent<TokenController>();
 
             NetworkServer.Spawn(newPlayer, playerId.connectionToClient);
-            playerController.SetOwner(playerId);
+            tokenController.SetOwner(playerId);
             playerObjects.Add(playerId.connectionToClient, newPlayer);
         }
     }
